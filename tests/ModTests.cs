@@ -9,15 +9,20 @@ namespace VelmeTro.Polarized.Tests;
 /// <summary>
 /// Each test runs the example as its own process in a new folder and reads what it printed and wrote.
 /// </summary>
-public class ModTests
+public class ModTests : IDisposable
 {
+    private readonly List<string> _dirs = new();
+
+    public void Dispose() => _dirs.ForEach(dir => Directory.Delete(dir, true));
+
     private const string Mod = "VelmeTro/Polarized/";
     private const string NoDelay = "[Polarized_Screenshots]\nScreencapDelay = 0\n";
     private static readonly byte[] Frame = Enumerable.Range(0, 24).Select(i => (byte)(i * 10)).ToArray();
 
-    private static (string Out, string Dir) Run(string commands, string cfg = null, params string[] args)
+    private (string Out, string Dir) Run(string commands, string cfg = null, params string[] args)
     {
         string dir = Directory.CreateTempSubdirectory().FullName;
+        _dirs.Add(dir);
         Directory.CreateDirectory(Path.Combine(dir, "UserData"));
         if (cfg != null) File.WriteAllText(Path.Combine(dir, "UserData/VelmeTro.cfg"), cfg);
         using (var png = File.Create(Path.Combine(dir, "frame.png")))
