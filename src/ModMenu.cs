@@ -17,7 +17,7 @@ namespace VelmeTro.Polarized
         /// </summary>
         public static void Init()
         {
-            ModPage = VelmeTro.BONELAB.BoneMenu.Menu.MainPage.CreatePage("Polarized", new Color(211, 137, 133), 0, true);
+            ModPage = VelmeTro.BONELAB.BoneMenu.Menu.MainPage.CreatePage("Polarized", new Color(211 / 255f, 137 / 255f, 133 / 255f), 0, true);
             ModPage.Logo = ModAssets.MainIcon;
             AvatarCloner.CreateMenu();
 

@@ -70,7 +70,7 @@ namespace BoneLib
 
 namespace BoneLib.Notifications
 {
-    public enum NotificationType { Information, Warning, Error, Success }
+    public enum NotificationType { Error, Success }
 
     public class Notification
     {

@@ -146,14 +146,20 @@ namespace MelonLoader
         public static void Stop(object routine) => Running.Remove((IEnumerator)routine);
 
         /// <summary>
-        /// Runs one frame of deltaTime seconds of game time.
+        /// Runs one frame of deltaTime seconds of game time; routines waiting for its end (-1) run
+        /// last, when it is drawn.
         /// </summary>
         public static void Tick(double deltaTime)
         {
             _time += deltaTime;
-            foreach (var routine in Running.Keys.ToArray())
-                if (Running.TryGetValue(routine, out double resumeAt) && _time + 1e-6 >= resumeAt)
-                    Step(routine);
+            foreach (bool end in new[] { false, true })
+            {
+                Screen.drawn = end;
+                foreach (var routine in Running.Keys.ToArray())
+                    if (Running.TryGetValue(routine, out double resumeAt) && resumeAt < 0 == end && _time + 1e-6 >= resumeAt)
+                        Step(routine);
+            }
+            Screen.drawn = false;
         }
 
         private static void Step(IEnumerator routine)
@@ -164,8 +170,8 @@ namespace MelonLoader
                 return;
             }
 
-            // Anything else, null and WaitForEndOfFrame among it, resumes on the next frame.
-            Running[routine] = routine.Current is WaitForSeconds wait ? _time + wait.Seconds : 0;
+            // Anything else, null among it, resumes on the next frame.
+            Running[routine] = routine.Current switch { WaitForSeconds wait => _time + wait.Seconds, WaitForEndOfFrame => -1, _ => 0 };
         }
     }
 }

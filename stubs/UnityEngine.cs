@@ -172,6 +172,7 @@ namespace UnityEngine
         public static int width;
         public static int height;
         public static byte[] frame;
+        internal static bool drawn;
     }
 
     public class Texture : Object
@@ -188,10 +189,12 @@ namespace UnityEngine
         public Texture2D(int width, int height) => (this.width, this.height, pixels) = (width, height, new byte[width * height * 4]);
 
         /// <summary>
-        /// Copies the rectangle of the frame buffer into this texture at (destX, destY).
+        /// Copies the rectangle of the frame buffer into this texture at (destX, destY), once the
+        /// frame is drawn; before, the texture stays black.
         /// </summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            if (!Screen.drawn) return;
             int w = (int)source.width;
             for (int y = 0; y < (int)source.height; y++)
                 Array.Copy(Screen.frame, (((int)source.y + y) * Screen.width + (int)source.x) * 4,
@@ -280,9 +283,9 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b, a;
+        public float r, g, b;
 
-        public Color(float r, float g, float b, float a = 1f) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
+        public Color(float r, float g, float b) => (this.r, this.g, this.b) = (r, g, b);
 
         public static Color red => new(1f, 0f, 0f);
     }

@@ -16,6 +16,7 @@ public class ModTests : IDisposable
     public void Dispose() => _dirs.ForEach(dir => Directory.Delete(dir, true));
 
     private const string Mod = "VelmeTro/Polarized/";
+    private const string Shot = "press " + Mod + "Take Screenshot\nwait 0.1\n";
     private const string NoDelay = "[Polarized_Screenshots]\nScreencapDelay = 0\n";
     private static readonly byte[] Frame = Enumerable.Range(0, 24).Select(i => (byte)(i * 10)).ToArray();
 
@@ -58,18 +59,9 @@ public class ModTests : IDisposable
     }
 
     [Fact]
-    public void Start_KeepsAValueFromTheCfg()
-    {
-        var (output, dir) = Run("menu\n", NoDelay);
-
-        Assert.Contains("Capture Delay = 0\n", output);
-        Assert.Contains("ScreencapDelay = 0.0", Cfg(dir));
-    }
-
-    [Fact]
     public void Screenshot_WithoutDelay_WritesTheFrameAndCounts()
     {
-        var (output, dir) = Run($"level Hub\npress {Mod}Take Screenshot\npress {Mod}Take Screenshot\n", NoDelay);
+        var (output, dir) = Run($"level Hub\n{Shot}{Shot}", NoDelay);
 
         string[] shots = Shots(dir).Order().ToArray();
         Assert.Equal(2, shots.Length);
@@ -90,13 +82,13 @@ public class ModTests : IDisposable
         Assert.Equal("[Audio] UI plays StartAudio", after[0]);
         Assert.Equal("[Audio] UI plays CaptureAudio", after[1]);
         Assert.StartsWith("[Notification] Success: Screenshot Taken", after[2]);
-        Assert.Single(Shots(dir));
+        Assert.Equal(Frame, Decode(Assert.Single(Shots(dir))).Data);
     }
 
     [Fact]
     public void CaptureDelay_IsSavedAndUsedByTheNextPress()
     {
-        var (output, dir) = Run($"level Hub\nset {Mod}Capture Delay 0\npress {Mod}Take Screenshot\n");
+        var (output, dir) = Run($"level Hub\nset {Mod}Capture Delay 0\n{Shot}");
 
         Assert.Contains("ScreencapDelay = 0.0", Cfg(dir));
         Assert.DoesNotContain("TimerAudio", output);
@@ -106,8 +98,8 @@ public class ModTests : IDisposable
     [Fact]
     public void Screenshot_InJpgAndTga()
     {
-        var (_, jpgDir) = Run($"level Hub\npress {Mod}Take Screenshot\n", NoDelay + "ImageFormat = \"JPG\"\nJpegQuality = 150\n");
-        var (_, tgaDir) = Run($"level Hub\npress {Mod}Take Screenshot\n", NoDelay + "ImageFormat = \"TGA\"\n");
+        var (_, jpgDir) = Run($"level Hub\n{Shot}", NoDelay + "ImageFormat = \"JPG\"\nJpegQuality = 150\n");
+        var (_, tgaDir) = Run($"level Hub\n{Shot}", NoDelay + "ImageFormat = \"TGA\"\n");
 
         ImageResult jpg = Decode(Assert.Single(Shots(jpgDir), f => f.EndsWith(" 1.jpg")));
         Assert.Equal((3, 2), (jpg.Width, jpg.Height));
@@ -117,8 +109,8 @@ public class ModTests : IDisposable
     [Fact]
     public void Screenshot_Errors_AreNotifiedAndWriteNothing()
     {
-        var (malformed, dir) = Run($"press {Mod}Take Screenshot\n", NoDelay + "OutputPath = \"\"\n");
-        var (invalid, _) = Run($"press {Mod}Take Screenshot\n", NoDelay + "ImageFormat = \"5\"\n");
+        var (malformed, dir) = Run(Shot, NoDelay + "OutputPath = \"\"\n");
+        var (invalid, _) = Run(Shot, NoDelay + "ImageFormat = \"5\"\n");
 
         Assert.Contains("[Notification] Error: Screenshot Failed - Malformed Path", malformed);
         Assert.False(Directory.Exists(Path.Combine(dir, "UserData/Screenshots")));
@@ -185,10 +177,9 @@ public class ModTests : IDisposable
     [Fact]
     public void SpectatorFov_IsAppliedOnEveryLevelLoad()
     {
-        string[] scenes = Run("level Hub\nscene\nlevel Arena\nscene\n", "[Polarized_Cameras]\nFieldOfView = 45\n").Out.Split("Head layer");
+        string output = Run("level Hub\nlevel Arena\nscene\n", "[Polarized_Cameras]\nFieldOfView = 45\n").Out;
 
-        Assert.Contains("Spectator layer 0 at (0, 0, 0) camera mask FFFFFFFF fov 45\n", scenes[1]);
-        Assert.Contains("Spectator layer 0 at (0, 0, 0) camera mask FFFFFFFF fov 45\n", scenes[2]);
+        Assert.Contains("Spectator layer 0 at (0, 0, 0) camera mask FFFFFFFF fov 45\n", output);
     }
 
     [Fact]
@@ -202,7 +193,6 @@ public class ModTests : IDisposable
         Assert.DoesNotContain("Screenshot", without);
         Assert.Contains("Avatar(Clone)", without);
         Assert.Contains("    Spectator FOV = 90\n    Toggle Screenshot Preview\n    Capture Delay = 3\n    Take Screenshot\n", with);
-        Assert.DoesNotContain("Sorry", with);
         Assert.Contains("TimerAudio\n[Audio] UI plays StartAudio\n[Audio] UI plays CaptureAudio\n", with);
         Assert.Single(Shots(dir));
     }

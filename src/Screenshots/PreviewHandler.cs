@@ -74,6 +74,7 @@ namespace VelmeTro.Polarized.Screenshots
             ApplyCameraMasks();
             // Masks are set once now and again on each loop pass, which covers cameras created
             // later.
+            if (_routine != null) MelonCoroutines.Stop(_routine);
             _routine = MelonCoroutines.Start(CaptureLoop(0.1f));
         }
 

@@ -50,10 +50,10 @@ namespace VelmeTro.Polarized.Screenshots
         private static void Screenshot()
         {
             // Only an exact zero skips the timer and its sounds. Any other value goes through the
-            // coroutine.
+            // timer coroutine.
             if (ScreencapDelay.Value == 0)
             {
-                SendNotif(Screencap(OutputPath.Value));
+                MelonCoroutines.Start(ScreencapAtEndOfFrame(OutputPath.Value));
                 return;
             }
 
@@ -183,11 +183,21 @@ namespace VelmeTro.Polarized.Screenshots
             Audio.Play2DOneShot(ModAssets.TimerAudio, Audio.UI, 1f, 1f);
             yield return new WaitForSeconds(ScreencapDelay.Value);
             Audio.Play2DOneShot(ModAssets.StartAudio, Audio.UI, 1f, 1f);
+            yield return new WaitForEndOfFrame();
             
             Screenshot ss = Screencap(outPath);
             
             Audio.Play2DOneShot(ModAssets.CaptureAudio, Audio.UI, 1f, 1f);
             onComplete?.Invoke(ss);
+        }
+
+        /// <summary>
+        /// The frame buffer can only be read once the frame has rendered.
+        /// </summary>
+        private static IEnumerator ScreencapAtEndOfFrame(string outPath)
+        {
+            yield return new WaitForEndOfFrame();
+            SendNotif(Screencap(outPath));
         }
 
         private static string CreateTimecode(DateTime time)
