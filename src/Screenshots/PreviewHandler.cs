@@ -28,14 +28,13 @@ namespace VelmeTro.Polarized.Screenshots
 
         public static void Toggle()
         {
-            Transform head = Player.Head;
             if (_instance != null)
             {
                 Destroy();
             }
             else
             {
-                Create(head);
+                Create(Player.Head);
             }
         }
 
@@ -71,10 +70,10 @@ namespace VelmeTro.Polarized.Screenshots
             _instance.transform.localRotation = Quaternion.Euler(LocalEuler);
             _instance.transform.localScale = LocalScale;
 
+            if (_routine != null) MelonCoroutines.Stop(_routine);
             ApplyCameraMasks();
             // Masks are set once now and again on each loop pass, which covers cameras created
             // later.
-            if (_routine != null) MelonCoroutines.Stop(_routine);
             _routine = MelonCoroutines.Start(CaptureLoop(0.1f));
         }
 
@@ -116,10 +115,10 @@ namespace VelmeTro.Polarized.Screenshots
             foreach (var cam in Camera.allCameras)
             {
                 bool stereo = cam.stereoTargetEye != StereoTargetEyeMask.None;
-                bool has = (cam.cullingMask & mask) != 0;
+                bool hasLayer = (cam.cullingMask & mask) != 0;
                 // Skips cameras whose mask already matches: stereo cameras include the layer and
                 // all others exclude it.
-                if (stereo == has) continue;
+                if (stereo == hasLayer) continue;
 
                 int id = cam.GetInstanceID();
                 if (!Original.ContainsKey(id))
