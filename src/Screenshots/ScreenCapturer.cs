@@ -185,10 +185,10 @@ namespace VelmeTro.Polarized.Screenshots
             Audio.Play2DOneShot(ModAssets.StartAudio, Audio.UI, 1f, 1f);
             yield return new WaitForEndOfFrame();
             
-            Screenshot ss = Screencap(outPath);
+            Screenshot screenshot = Screencap(outPath);
             
             Audio.Play2DOneShot(ModAssets.CaptureAudio, Audio.UI, 1f, 1f);
-            onComplete?.Invoke(ss);
+            onComplete?.Invoke(screenshot);
         }
 
         /// <summary>
